@@ -1420,7 +1420,7 @@ public class MainWindow: Gtk.Window
 				mLibrary.LibraryInfo.Name = dlg.LibraryName;
 				mLibrary.LibraryInfo.Author = dlg.Author;
 				mLibrary.LibraryInfo.ConvertWAVToMono = dlg.ConvertWavToMono;
-				libraryDirFile = Path.Combine( dlg.TargetLibraryDirectory, mSettings.JMCLibraryShortFileName );
+				libraryDirFile = System.IO.Path.Combine( dlg.TargetLibraryDirectory, mSettings.JMCLibraryShortFileName );
 				wasSuccessful = mLibrary.SaveLibrary( libraryDirFile, false );
 				
 				libraryDirectoryPath = dlg.TargetLibraryDirectory;
@@ -1809,19 +1809,19 @@ public class MainWindow: Gtk.Window
 				// normalize off bad chars in the name of the library item
 				string safeLibraryName = SafeShortFileName(item.Name);
 				safeLibraryName = safeLibraryName.Replace(".wav", "");
-				string destFile = Path.Combine(destinationFolder, safeLibraryName + ".wav");
+				string destFile = System.IO.Path.Combine(destinationFolder, safeLibraryName + ".wav");
 				string wavFileShortName = item.Id + ".wav";
-				string wavFileSource = Path.Combine( mSettings.LibraryPath, wavFileShortName );
+				string wavFileSource = System.IO.Path.Combine( mSettings.LibraryPath, wavFileShortName );
 				
 				string wavFileDest = destFile;
 				int retryCounter = 1;
 				while( File.Exists(wavFileDest) )
 				{
-					wavFileDest = Path.Combine( destinationFolder, safeLibraryName + retryCounter.ToString() + ".wav" );
+					wavFileDest = System.IO.Path.Combine( destinationFolder, safeLibraryName + retryCounter.ToString() + ".wav" );
 					retryCounter++;
 				}
 				
-				JMCLibrary.FileCopyAsync(wavFileSource, wavFileDest, PercentDoneMessage, ref copyErrorDetails);
+				JMCLibrary.FileCopyAsync(wavFileSource, wavFileDest, PercentDoneMessage, out copyErrorDetails);
 			}
 			MessagePopup("Success - the " + libraryItems.Length.ToString() + " selected library file(s) were copied to: " + destinationFolder, "Archive/Copy Complete", false);
 		}
@@ -2414,7 +2414,7 @@ public class MainWindow: Gtk.Window
 		// just in case the JMCSync didn't get moved off of the device, disable the toolbar during this action
 		EnableToolBars(false);
 		
-		bool wasSaved = mLibrary.SaveAllToJamMan(mJamManConnectionInfo, ref pleaseDoConfirm, PercentDoneMessage);
+		bool wasSaved = mLibrary.SaveAllToJamMan(mJamManConnectionInfo, out pleaseDoConfirm, PercentDoneMessage);
 		if( ! wasSaved )
 		{
 			MessagePopup("Sorry, the save process failed!  Details: " + pleaseDoConfirm, "Save to JamMan Failed", true);

@@ -429,6 +429,7 @@ namespace JamManClassicLib
                 connectionInfo.InitEmptySlots();
 
                 string[] loopDirs = System.IO.Directory.GetDirectories(connectionInfo.JamManFullPath);
+                Array.Sort(loopDirs, StringComparer.Ordinal);
                 if (loopDirs == null || loopDirs.Length == 0)
                 {
                     // create a sample list for loop one searching.. then loop 02, etc. for 99 slots.

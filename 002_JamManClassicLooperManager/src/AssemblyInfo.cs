@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyTitle("JamMan \"Classic\" Looper Manager")]
+[assembly: AssemblyVersion("1.0")]

@@ -1,0 +1,33 @@
+# Builds JamMan "Classic" Looper Manager with Mono's mcs: the library, the program, and the NUnit tests.
+MCS = mcs
+LIB = bin/JamManClassicLib.dll
+EXE = bin/JamManClassicLooperManager.exe
+TESTS = bin/JamManClassicTests.dll
+LIB_SRC = $(shell find 001_JamManClassicLib -name '*.cs')
+EXE_SRC = $(shell find 002_JamManClassicLooperManager -name '*.cs')
+TEST_SRC = $(wildcard tests/*.cs)
+# tests that open windows need an X display: Xvfb's where there is none
+XRUN = $(if $(DISPLAY),,xvfb-run -a)
+
+all: $(LIB) $(EXE)
+
+$(LIB): $(LIB_SRC)
+	mkdir -p bin
+	$(MCS) -target:library -out:$@ -r:System.Web -r:System.Xml $(LIB_SRC)
+
+$(EXE): $(EXE_SRC) $(LIB)
+	$(MCS) -target:winexe -out:$@ -r:$(LIB) -pkg:gtk-sharp-2.0 -r:Mono.Posix -r:System.Web $(EXE_SRC)
+
+$(TESTS): $(TEST_SRC) $(LIB) $(EXE)
+	$(MCS) -target:library -out:$@ -r:$(LIB) -r:$(EXE) -pkg:gtk-sharp-2.0 -pkg:nunit -r:System.Xml $(TEST_SRC)
+
+test: $(TESTS)
+	cd bin && $(XRUN) nunit-console -nologo -noshadow JamManClassicTests.dll
+
+run: all
+	mono $(EXE)
+
+clean:
+	rm -rf bin
+
+.PHONY: all test run clean
