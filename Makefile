@@ -15,8 +15,12 @@ $(LIB): $(LIB_SRC)
 	mkdir -p bin
 	$(MCS) -target:library -out:$@ -r:System.Web -r:System.Xml $(LIB_SRC)
 
+# mcs leaves the PE header's link time 0: the About box reads its build date there
 $(EXE): $(EXE_SRC) $(LIB)
 	$(MCS) -target:winexe -out:$@ -r:$(LIB) -pkg:gtk-sharp-2.0 -r:Mono.Posix -r:System.Web $(EXE_SRC)
+	pe=$$(od -An -tu4 -j60 -N4 $@); t=$$(date +%s); \
+	printf "$$(printf '\\%03o' $$((t & 255)) $$((t >> 8 & 255)) $$((t >> 16 & 255)) $$((t >> 24 & 255)))" \
+	| dd of=$@ bs=1 seek=$$((pe + 8)) conv=notrunc status=none
 
 $(TESTS): $(TEST_SRC) $(LIB) $(EXE)
 	$(MCS) -target:library -out:$@ -r:$(LIB) -r:$(EXE) -pkg:gtk-sharp-2.0 -pkg:nunit -r:System.Xml $(TEST_SRC)

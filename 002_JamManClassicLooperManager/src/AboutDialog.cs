@@ -89,8 +89,9 @@ namespace JamManClassicLooperManager
 				
 				Process process = new Process();
 				process.EnableRaisingEvents = false;
-				process.StartInfo.FileName = url;
-				process.StartInfo.Arguments = "";
+				// Mono 6.8 never falls back to xdg-open itself: hand the target to it
+				process.StartInfo.FileName = "xdg-open";
+				process.StartInfo.Arguments = "\"" + url + "\"";
 				process.Start();
 				
 				mDonateClicked = true;

@@ -2520,8 +2520,9 @@ public class MainWindow: Gtk.Window
 				// execute the target
 				Process process = new Process();
 				process.EnableRaisingEvents=false;
-				process.StartInfo.FileName = mSettings.JMCLibraryHtmlFullFileName;
-				process.StartInfo.Arguments = "";
+				// Mono 6.8 never falls back to xdg-open itself: hand the target to it
+				process.StartInfo.FileName = "xdg-open";
+				process.StartInfo.Arguments = "\"" + mSettings.JMCLibraryHtmlFullFileName + "\"";
 				process.Start();
 				process.WaitForExit();
 			}
@@ -2552,8 +2553,9 @@ public class MainWindow: Gtk.Window
 				// execute the target
 				Process process = new Process();
 				process.EnableRaisingEvents=false;
-				process.StartInfo.FileName = mSettings.JamManSetHtmlFullFileName;
-				process.StartInfo.Arguments = "";
+				// Mono 6.8 never falls back to xdg-open itself: hand the target to it
+				process.StartInfo.FileName = "xdg-open";
+				process.StartInfo.Arguments = "\"" + mSettings.JamManSetHtmlFullFileName + "\"";
 				process.Start();
 				process.WaitForExit();
 			}
