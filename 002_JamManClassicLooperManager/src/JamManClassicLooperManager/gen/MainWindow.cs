@@ -1643,9 +1643,9 @@ public class MainWindow: Gtk.Window
 			dlg.SelectMultiple = true;
 			List<string> selectedItems = new System.Collections.Generic.List<string>();
 			bool response = false;
-			if( dlg.Run() == (int)ResponseType.Accept && dlg.Filenames != null && dlg.Filenames.Length > 0)
+			if( dlg.Run() == (int)ResponseType.Accept && GetChosenFilenames(dlg).Length > 0)
 			{
-				selectedItems.AddRange(dlg.Filenames);
+				selectedItems.AddRange(GetChosenFilenames(dlg));
 				response = true;
 			}
 			dlg.Destroy();
@@ -1663,6 +1663,26 @@ public class MainWindow: Gtk.Window
 		{
 			MessagePopup("BETA EXCEPTION: HandleImportMultipleFiles threw an exception! Not sure why or what it means, but it happened!", "Exception Handled", true);
 		}		
+	}
+	
+	[DllImport("libgtk-x11-2.0.so.0")]
+	private static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
+	
+	[DllImport("libglib-2.0.so.0")]
+	private static extern void g_slist_free(IntPtr list);
+	
+	// Gtk#'s FileChooser.Filenames frees the list's nodes as if they were its strings, a double free
+	// that crashes the program once the list is finalized: the list is read and freed here instead.
+	private static string[] GetChosenFilenames(FileChooser chooser)
+	{
+		List<string> files = new System.Collections.Generic.List<string>();
+		IntPtr list = gtk_file_chooser_get_filenames(chooser.Handle);
+		for( IntPtr node = list; node != IntPtr.Zero; node = Marshal.ReadIntPtr(node, IntPtr.Size) )
+		{
+			files.Add(GLib.Marshaller.PtrToStringGFree(Marshal.ReadIntPtr(node)));
+		}
+		g_slist_free(list);
+		return files.ToArray();
 	}
 	
 	protected void ImportMultipleFilesIntoLibrary(string[] wavFiles)
