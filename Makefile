@@ -25,8 +25,11 @@ $(EXE): $(EXE_SRC) $(LIB)
 $(TESTS): $(TEST_SRC) $(LIB) $(EXE)
 	$(MCS) -target:library -out:$@ -r:$(LIB) -r:$(EXE) -pkg:gtk-sharp-2.0 -pkg:nunit -r:System.Xml $(TEST_SRC)
 
+# nunit-console's summary, then the same counts as one plain 'N passed, N failed' line
 test: $(TESTS)
-	cd bin && $(XRUN) nunit-console -nologo -noshadow JamManClassicTests.dll
+	cd bin && rm -f TestResult.xml && { $(XRUN) nunit-console -nologo -noshadow JamManClassicTests.dll; status=$$?; \
+	sed -n 's/.*<test-results[^>]* total="\([0-9]*\)" errors="\([0-9]*\)" failures="\([0-9]*\)".*/\1 \2 \3/p' TestResult.xml \
+	| awk '{ print $$1 - $$2 - $$3 " passed, " $$2 + $$3 " failed" }'; exit $$status; }
 
 run: all
 	mono $(EXE)
