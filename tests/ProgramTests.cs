@@ -288,6 +288,171 @@ namespace JamManClassicTests
 			Assert.AreEqual("Stage Pedal", sync.DocumentElement.GetAttribute("connectionName"));
 		}
 
+		private void Connect(string jamMan)
+		{
+			mChosenFolder = jamMan;
+			Click("ctrlConnectToJamMan");
+			Assert.IsNotNull(Connection, "connected to " + jamMan);
+		}
+
+		[Test]
+		public void OptionsAreSavedOnOk()
+		{
+			string library = MakeLibrary("Groove");
+			mWindow = new MainWindow();
+			mAnswer = dialog =>
+			{
+				if (Field<Entry>(dialog, "ctrlLibraryFolder").Text != library)
+				{
+					return null; // the folder button still loading
+				}
+				Field<CheckButton>(dialog, "ctrlDetectAndImportSlotChanges").Active = false;
+				Field<Button>(dialog, "ctrlOKBtn").Click();
+				return ResponseType.Ok;
+			};
+			Click("ctrlPreferences");
+
+			JMCSettings saved = new JMCSettings();
+			saved.Load();
+			Assert.IsFalse(saved.DetectAndImportModifiedSlots);
+			Assert.AreEqual(library, saved.LibraryPath);
+		}
+
+		[Test]
+		public void CloseThenOpenAnExistingLibraryFolder()
+		{
+			string library = MakeLibrary("Groove");
+			mWindow = new MainWindow();
+			Field<Entry>(mWindow, "ctrlFilterSearchLibrary").Text = "x";
+			Click("ctrlFilterClearBtn");
+			Click("ctrlCloseLibrary");
+			Assert.IsFalse(Library.IsLoaded);
+			CollectionAssert.IsEmpty(LibraryRowNames());
+
+			mChosenFolder = mDir;
+			Click("ctrlOpenExistingLibrary");
+			Assert.AreEqual("Not a valid Library", mDialogs.Last(), "no JMCLibrary.xml there");
+			Assert.IsFalse(Library.IsLoaded);
+
+			mChosenFolder = library;
+			Click("ctrlOpenExistingLibrary");
+			CollectionAssert.AreEqual(new[] { "Groove" }, LibraryRowNames());
+		}
+
+		[Test]
+		public void LibraryPropertiesRenameTheLibrary()
+		{
+			MakeLibrary("Groove");
+			mWindow = new MainWindow();
+			mAnswer = dialog =>
+			{
+				Field<Entry>(dialog, "ctrlLibraryName").Text = "Gig Loops";
+				Field<CheckButton>(dialog, "ctrlConvertToMono").Active = false;
+				Field<Button>(dialog, "ctrlOkBtn").Click();
+				return ResponseType.Ok;
+			};
+			Click("ctrlLibraryProperties");
+
+			Assert.AreEqual("Gig Loops", Field<Label>(mWindow, "ctrlLibraryNameLabel").Text);
+			Assert.IsFalse(Library.LibraryInfo.ConvertWAVToMono);
+		}
+
+		[Test]
+		public void RenamingAListRowRenamesItsItemEvenWhileFiltered()
+		{
+			MakeLibrary("Slow Groove", "Fast Funk");
+			mWindow = new MainWindow();
+			MethodInfo nameEdited = typeof(MainWindow).GetMethod("OnLibItemNameEdited", BindingFlags.NonPublic | BindingFlags.Instance);
+			Field<Entry>(mWindow, "ctrlFilterSearchLibrary").Text = "funk";
+
+			nameEdited.Invoke(mWindow, new object[] { null, new EditedArgs { Args = new object[] { "0", "Funky Intro" } } });
+			Assert.AreEqual("Funky Intro", Library.LibraryItems[1].Name);
+			nameEdited.Invoke(mWindow, new object[] { null, new EditedArgs { Args = new object[] { "0", "" } } });
+			Assert.AreEqual("[NO NAME]", Library.LibraryItems[1].Name);
+			Assert.AreEqual("Slow Groove", Library.LibraryItems[0].Name);
+		}
+
+		[Test]
+		public void MovingTheSelectedItemMovesItInListAndLibrary()
+		{
+			MakeLibrary("A", "B", "C");
+			mWindow = new MainWindow();
+			SelectLibraryRow(2);
+			Click("ctrlMoveLibaryItemUp");
+			CollectionAssert.AreEqual(new[] { "A", "C", "B" }, LibraryRowNames());
+			Click("ctrlMoveLibraryItemDown");
+			Click("ctrlMoveLibraryItemDown");
+			CollectionAssert.AreEqual(new[] { "A", "B", "C" }, LibraryRowNames());
+			CollectionAssert.AreEqual(LibraryRowNames(), Library.LibraryItems.Select(i => i.Name).ToArray());
+		}
+
+		[Test]
+		public void ArchiveCopiesUnderTheItemsNameWithoutOverwriting()
+		{
+			MakeLibrary("Intro: Take 1");
+			mWindow = new MainWindow();
+			string archive = Path.Combine(mDir, "archive");
+			Directory.CreateDirectory(archive);
+			mChosenFolder = archive;
+			SelectLibraryRow(0);
+
+			Click("ctrlArchiveSelectedLibraryItems");
+			Click("ctrlArchiveSelectedLibraryItems");
+
+			CollectionAssert.AreEquivalent(new[] { "Intro Take 1.wav", "Intro Take 11.wav" }, Directory.GetFiles(archive).Select(Path.GetFileName));
+			CollectionAssert.AreEqual(File.ReadAllBytes(Library.GetAudioFileFullPath(Library.LibraryItems[0].Id, true)), File.ReadAllBytes(Path.Combine(archive, "Intro Take 1.wav")));
+		}
+
+		[Test]
+		public void LibraryReportIsHandedToTheBrowser()
+		{
+			MakeLibrary("Groove");
+			mWindow = new MainWindow();
+			Click("ctrlPrintLibrary");
+			CollectionAssert.IsEmpty(mDialogs, "no failure message");
+			StringAssert.Contains("Groove", File.ReadAllText(Settings.JMCLibraryHtmlFullFileName));
+		}
+
+		[Test]
+		public void DeletingItemsEmptiesTheirSlotsOnTheConnectedJamMan()
+		{
+			MakeLibrary("Groove");
+			string jamMan = Path.Combine(mDir, "JAMMAN");
+			TestFiles.WriteLoop(jamMan, 1, 440, "Loop", 22050);
+			mWindow = new MainWindow();
+			Connect(jamMan);
+			SelectLibraryRow(1);
+
+			Click("ctrlDeleteLibraryItem");
+
+			CollectionAssert.AreEqual(new[] { "Groove" }, LibraryRowNames());
+			Assert.IsTrue(Connection.SlotFromIndex(0).IsEmpty);
+			StringAssert.Contains("inSync=\"False\"", File.ReadAllText(Path.Combine(jamMan, "JMCSync.xml")));
+		}
+
+		[Test]
+		public void ClearingSlotsEmptiesTheSelectedOnesOrAll()
+		{
+			MakeLibrary("Groove");
+			string jamMan = Path.Combine(mDir, "JAMMAN");
+			TestFiles.WriteLoop(jamMan, 1, 440, "Loop", 22050);
+			TestFiles.WriteLoop(jamMan, 2, 550, "Loop", 22050);
+			mWindow = new MainWindow();
+			Connect(jamMan);
+			TreeView slots = Field<TreeView>(mWindow, "ctrlLoopTree");
+			slots.SetCursor(new TreePath(new[] { 1 }), slots.Columns[1], false);
+
+			Click("ctrlMakeSelectedSlotEmpty");
+			Assert.IsFalse(Connection.SlotFromIndex(0).IsEmpty);
+			Assert.IsTrue(Connection.SlotFromIndex(1).IsEmpty);
+			Assert.IsTrue(Connection.IsModified);
+
+			Click("ctrlSetAllSlotsEmpty");
+			Assert.IsTrue(Connection.SlotFromIndex(0).IsEmpty);
+			Assert.AreEqual(99, Field<ListStore>(mWindow, "mJamManTreeStore").IterNChildren());
+			StringAssert.DoesNotContain("LOOP01", File.ReadAllText(Path.Combine(jamMan, "JMCSync.xml")));
+		}
+
 		[Test]
 		public void DetailsWidgetWritesEditsIntoTheShownLoop()
 		{
