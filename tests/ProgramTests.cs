@@ -223,6 +223,19 @@ namespace JamManClassicTests
 		}
 
 		[Test]
+		public void PlayAndStopTheSelectedItem()
+		{
+			MakeLibrary("Groove");
+			mWindow = new MainWindow();
+			Click("ctrlPlayLibraryItem");
+			CollectionAssert.IsEmpty(mDialogs, "no failure message");
+			Assert.IsTrue(Field<Gtk.Action>(mWindow, "ctrlStopLibraryItem").Sensitive);
+			Assert.IsFalse(Field<Gtk.Action>(mWindow, "ctrlPlayLibraryItem").Sensitive);
+			Click("ctrlStopLibraryItem");
+			Assert.IsTrue(Field<Gtk.Action>(mWindow, "ctrlPlayLibraryItem").Sensitive);
+		}
+
+		[Test]
 		public void FilterShowsOnlyMatchingItemsUntilCleared()
 		{
 			MakeLibrary("Slow Groove", "Fast Funk", "Blues");
