@@ -1643,9 +1643,10 @@ public class MainWindow: Gtk.Window
 			dlg.SelectMultiple = true;
 			List<string> selectedItems = new System.Collections.Generic.List<string>();
 			bool response = false;
-			if( dlg.Run() == (int)ResponseType.Accept && GetChosenFilenames(dlg).Length > 0)
+			string[] chosenFiles = dlg.Run() == (int)ResponseType.Accept ? GetChosenFilenames(dlg) : new string[0];
+			if( chosenFiles.Length > 0 )
 			{
-				selectedItems.AddRange(GetChosenFilenames(dlg));
+				selectedItems.AddRange(chosenFiles);
 				response = true;
 			}
 			dlg.Destroy();
