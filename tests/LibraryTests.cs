@@ -139,6 +139,24 @@ namespace JamManClassicTests
 		}
 
 		[Test]
+		public void ImportFromUnmanagedDeviceFillsAllNinetyNineSlotsOfAFullCard()
+		{
+			string jamMan = Path.Combine(mDir, "JAMMAN");
+			for (int slot = 1; slot <= 99; slot++)
+			{
+				TestFiles.WriteLoop(jamMan, slot, 440, "Loop", 22050, false);
+				TestFiles.WriteTone(Path.Combine(jamMan, string.Format("LOOP{0:00}", slot), "LOOP.WAV"), 440, 10);
+			}
+			JMCLibrary library = NewLibrary(false);
+			JamManConnectInfo connection = Connect(jamMan);
+
+			Assert.IsTrue(library.ImportFromUnmanagedDevice(connection, TestFiles.NoStatus));
+
+			Assert.AreEqual(99, library.LibraryItems.Count);
+			Assert.AreEqual("LOOP99", library.FindItem(connection.SlotFromIndex(98).LibraryId).Name);
+		}
+
+		[Test]
 		public void ImportFromLooperToolsTakesItsLoopNames()
 		{
 			string jamMan = Path.Combine(mDir, "JAMMAN");
@@ -251,10 +269,12 @@ namespace JamManClassicTests
 		}
 
 		[Test]
-		public void BothReportsAreWrittenAsXml()
+		public void BothReportsAreWrittenAsXmlWithTheirTextEscaped()
 		{
 			JMCLibrary library = NewLibrary(false);
 			library.AddFilesToLibrary(new[] { TestFiles.WriteTone(Path.Combine(mDir, "in", "A.wav"), 220, 441) }, TestFiles.NoStatus);
+			library.LibraryItems[0].Name = "Drums & Bass";
+			library.LibraryItems[0].Desc = "<live> take";
 			JamManConnectInfo connection = Connect(mDir);
 			connection.SetSlot(new JamManSlotInfo { SlotNumber = 2, IsEmpty = false, LibraryId = library.LibraryItems[0].Id });
 
@@ -266,9 +286,13 @@ namespace JamManClassicTests
 			XmlDocument doc = new XmlDocument();
 			doc.Load(libraryReport);
 			Assert.AreEqual("22050", doc.SelectSingleNode("//textarea/JamManLoopSetup/Tempo").InnerText);
+			Assert.AreEqual("Drums & Bass", doc.SelectSingleNode("//tr[2]//a").InnerText);
+			Assert.AreEqual("<live> take", doc.SelectSingleNode("//tr[2]/td[3]").InnerText);
 			doc.Load(slotReport);
 			Assert.AreEqual(100, doc.SelectNodes("//tr").Count, "a heading row and 99 slots");
 			StringAssert.Contains("LOOP02", doc.SelectSingleNode("//tr[3]//a").Attributes["href"].Value);
+			Assert.AreEqual("Drums & Bass", doc.SelectSingleNode("//tr[3]//a").InnerText);
+			Assert.AreEqual("<live> take", doc.SelectSingleNode("//tr[3]/td[3]").InnerText);
 		}
 
 		[Test]

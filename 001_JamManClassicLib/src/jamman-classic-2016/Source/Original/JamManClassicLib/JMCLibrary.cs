@@ -444,7 +444,7 @@ namespace JamManClassicLib
                 foreach (string dir in loopDirs)
                 {
                     slotNumber += 1;
-                    if (slotNumber >= 99) break;
+                    if (slotNumber > 99) break;
 
                     percentComplete = (slotNumber / (loopDirs.Length + 0.0));
                     context = string.Format("Importing loop to slot {0:00}", slotNumber);
@@ -1050,7 +1050,7 @@ namespace JamManClassicLib
                 sb.AppendLine("<title>JMCLibrary Report</title>");
                 sb.AppendLine("</head>");
                 sb.AppendLine("<body>");
-                sb.AppendLine("<h2>" + mLibraryInfo.Name + "</h2>");
+                sb.AppendLine("<h2>" + HttpUtility.HtmlEncode(mLibraryInfo.Name) + "</h2>");
                 sb.AppendLine("<table width=\"100%\" border=\"1\">");
                 sb.AppendLine("<tr align=\"left\"><th>Order</th><th>Name</th><th>Description</th><th>Loop</th><th>Modified</th></tr>");
 
@@ -1059,9 +1059,9 @@ namespace JamManClassicLib
                 {
                     order += 1;
                     string fullAudioFile = System.IO.Path.Combine(mCurrenLibraryRootPath, loop.Id + ".wav");
-                    string loopNameHyper = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">{1}</a>", fullAudioFile, loop.Name);
+                    string loopNameHyper = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">{1}</a>", HttpUtility.HtmlEncode(fullAudioFile), HttpUtility.HtmlEncode(loop.Name));
                     sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td><textarea style="""">{3}</textarea></td><td>{4:yyyy-MM-dd hh:mm:ss}</td></tr>",
-                        order, loopNameHyper, loop.Desc, loop.LoopInfo.ToXML(), loop.TimeStamp);
+                        order, loopNameHyper, HttpUtility.HtmlEncode(loop.Desc), loop.LoopInfo.ToXML(), loop.TimeStamp);
                 }
 
                 sb.AppendLine("</table>");
@@ -1101,7 +1101,7 @@ namespace JamManClassicLib
                 sb.AppendLine("<title>JamMan Slot Report</title>");
                 sb.AppendLine("</head>");
                 sb.AppendLine("<body>");
-                sb.AppendLine("<h2>JamMan Location: " + connectionInfo.JamManFullPath + "</h2>");
+                sb.AppendLine("<h2>JamMan Location: " + HttpUtility.HtmlEncode(connectionInfo.JamManFullPath) + "</h2>");
                 sb.AppendLine("<table width=\"100%\" border=\"1\">");
                 sb.AppendLine("<tr align=\"left\"><th>Slot</th><th>Name</th><th>Description</th><th>Loop</th><th>Modified</th></tr>");
 
@@ -1131,10 +1131,10 @@ namespace JamManClassicLib
                         string loopDir = string.Format("LOOP{0:00}", info.SlotNumber);
                         fullAudioFile = System.IO.Path.Combine(connectionInfo.JamManFullPath, loopDir, "LOOP.WAV");
                         fullXmlFile = System.IO.Path.Combine(connectionInfo.JamManFullPath, loopDir, "LOOP.XML");
-                        desc = item.Desc;
+                        desc = HttpUtility.HtmlEncode(item.Desc);
                         modTime = item.TimeStamp;
-                        nameHyperLink = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">{1}</a>", fullAudioFile, item.Name);
-                        detailsHyperLink = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">Details</a>", fullXmlFile, item.Name);
+                        nameHyperLink = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">{1}</a>", HttpUtility.HtmlEncode(fullAudioFile), HttpUtility.HtmlEncode(item.Name));
+                        detailsHyperLink = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">Details</a>", HttpUtility.HtmlEncode(fullXmlFile), HttpUtility.HtmlEncode(item.Name));
                     }
 
                     sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4:yyyy-MM-dd hh:mm:ss}</td></tr>",
