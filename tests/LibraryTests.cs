@@ -117,12 +117,17 @@ namespace JamManClassicTests
 			TestFiles.WriteLoop(jamMan, 3, 660, "Single", 30000);
 			TestFiles.WriteLoop(jamMan, 2, 550, "Loop", 20000, false);
 			TestFiles.WriteLoop(jamMan, 1, 440, "Loop", 22050);
+			TestFiles.WriteLoop(jamMan, 6, 770, "Loop", 25000);
+			Directory.CreateDirectory(Path.Combine(jamMan, "Backup"));
 			JMCLibrary library = NewLibrary(false);
 			JamManConnectInfo connection = Connect(jamMan);
 
 			Assert.IsTrue(library.ImportFromUnmanagedDevice(connection, TestFiles.NoStatus));
 
 			Assert.AreEqual(99, connection.SlotCount);
+			Assert.IsTrue(connection.SlotFromIndex(4).IsEmpty, "no LOOP05 folder");
+			Assert.AreEqual(25000, connection.SlotFromIndex(5).LoopInfo.Tempo);
+			Assert.AreEqual("LOOP06", library.FindItem(connection.SlotFromIndex(5).LibraryId).Name);
 			JamManSlotInfo slot1 = connection.SlotFromIndex(0);
 			JamManSlotInfo slot3 = connection.SlotFromIndex(2);
 			Assert.IsFalse(slot1.IsEmpty);

@@ -220,6 +220,14 @@ namespace JamManClassicTests
 			CollectionAssert.AreEqual(new[] { "Groove", "Stereo" }, LibraryRowNames());
 			SelectLibraryRow(1);
 			StringAssert.StartsWith("16 bit, 44100Hz Mono", Field<Label>(mWindow, "ctrlFileInfoDetailsLabel").Text);
+
+			// a file manager drops its files as a uri list, each line ending in CR LF
+			Clipboard clipboard = Clipboard.Get(Gdk.Atom.Intern("JAMMAN_TEST_DROP", false));
+			clipboard.Text = "file://" + TestFiles.WriteTone(Path.Combine(mDir, "in", "Bass Line.wav"), 110, 4410).Replace(" ", "%20") + "\r\n";
+			SelectionData dropped = clipboard.WaitForContents(Gdk.Atom.Intern("UTF8_STRING", false));
+			typeof(MainWindow).GetMethod("OnLibraryTreeDragDataReceived", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(mWindow, new object[] { null, new DragDataReceivedArgs { Args = new object[] { null, 0, 0, dropped, 0u, 0u } } });
+			CollectionAssert.AreEqual(new[] { "Groove", "Stereo", "Bass Line" }, LibraryRowNames());
 		}
 
 		[Test]
@@ -414,6 +422,10 @@ namespace JamManClassicTests
 
 			CollectionAssert.AreEquivalent(new[] { "Intro Take 1.wav", "Intro Take 11.wav" }, Directory.GetFiles(archive).Select(Path.GetFileName));
 			CollectionAssert.AreEqual(File.ReadAllBytes(Library.GetAudioFileFullPath(Library.LibraryItems[0].Id, true)), File.ReadAllBytes(Path.Combine(archive, "Intro Take 1.wav")));
+
+			File.Delete(Library.GetAudioFileFullPath(Library.LibraryItems[0].Id, true));
+			Click("ctrlArchiveSelectedLibraryItems");
+			Assert.AreEqual("Archive/Copy Failed", mDialogs.Last(), "its WAV is gone from the library folder");
 		}
 
 		[Test]

@@ -76,7 +76,7 @@ namespace JamManClassicLooperManager
 	        int secondsSince1970 = BitConverter.ToInt32(b, i + c_LinkerTimestampOffset);
 	        DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 	        dt = dt.AddSeconds(secondsSince1970);
-	        dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);
+	        dt = dt.Add(TimeZone.CurrentTimeZone.GetUtcOffset(dt));
 		
 	        return dt;
 		}

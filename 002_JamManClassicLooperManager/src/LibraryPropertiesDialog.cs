@@ -245,7 +245,7 @@ namespace JamManClassicLooperManager
 			this.ctrlOkBtn.UseStock = true;
 			this.ctrlOkBtn.UseUnderline = true;
 			this.ctrlOkBtn.Label = "gtk-ok";
-			this.AddActionWidget(this.ctrlOkBtn, Gtk.ResponseType.Ok);
+			actionArea.PackEnd(this.ctrlOkBtn, false, true, 0);
 			Gtk.ButtonBox.ButtonBoxChild okChild = (Gtk.ButtonBox.ButtonBoxChild)actionArea[this.ctrlOkBtn];
 			okChild.Position = 1;
 			okChild.Expand = false;

@@ -49,6 +49,7 @@ namespace JamManClassicLib
                 if (mSoundPlayer != null)
                 {
                     mSoundPlayer.Stop();
+                    mSoundPlayer.Dispose();
                     mSoundPlayer = null;
                 }
                 Close();
@@ -106,6 +107,7 @@ namespace JamManClassicLib
                     if (mSoundPlayer != null)
                     {
                         mSoundPlayer.Stop();
+                        mSoundPlayer.Dispose();
                         mSoundPlayer = null;
                     }
 

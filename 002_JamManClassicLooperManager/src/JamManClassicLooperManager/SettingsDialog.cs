@@ -60,8 +60,8 @@ namespace JamManClassicLooperManager
 		{
 			if (!mSettings.IsExistingLibraryDetectedFromPath(this.ctrlLibraryFolder.Text))
 			{
-				Respond(ResponseType.Cancel);
-            	return;
+				// no library there: the library folder stays as it was, the other settings are kept
+				this.ctrlLibraryFolder.Text = mSettings.LibraryPath;
 			}
 			mSettings.LibraryPath = this.ctrlLibraryFolder.Text;
 			mSettings.RecentJamManDeviceLocation =  this.ctrlRecentJamManPath.Text;

@@ -1750,7 +1750,7 @@ public class MainWindow: Gtk.Window
 			{
 				return;
 			}
-			string[] spacer = new string[]{Environment.NewLine};
+			string[] spacer = new string[]{"\r\n", Environment.NewLine};
 			string[] multifiles = droppedText.Split(spacer, StringSplitOptions.RemoveEmptyEntries);  
 			if( multifiles == null || multifiles.Length == 0 )
 			{
@@ -1843,6 +1843,11 @@ public class MainWindow: Gtk.Window
 				}
 				
 				JMCLibrary.FileCopyAsync(wavFileSource, wavFileDest, PercentDoneMessage, out copyErrorDetails);
+				if( ! string.IsNullOrEmpty(copyErrorDetails) )
+				{
+					MessagePopup("Failed to copy " + item.Name + " to: " + wavFileDest + "  Details: " + copyErrorDetails, "Archive/Copy Failed", true);
+					return;
+				}
 			}
 			MessagePopup("Success - the " + libraryItems.Length.ToString() + " selected library file(s) were copied to: " + destinationFolder, "Archive/Copy Complete", false);
 		}

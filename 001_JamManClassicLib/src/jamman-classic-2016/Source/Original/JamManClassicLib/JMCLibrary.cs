@@ -444,9 +444,12 @@ namespace JamManClassicLib
                 foreach (string dir in loopDirs)
                 {
                     slotNumber += 1;
-                    if (slotNumber > 99) break;
+                    // a loop folder's name gives its slot (LOOP01 to LOOP99); any other folder holds no loop
+                    string dirName = System.IO.Path.GetFileName(dir);
+                    if (dir != string.Empty && !(dirName.StartsWith("LOOP", StringComparison.Ordinal) && int.TryParse(dirName.Substring(4), out slotNumber))) continue;
+                    if (slotNumber < 1 || slotNumber > 99) continue;
 
-                    percentComplete = (slotNumber / (loopDirs.Length + 0.0));
+                    percentComplete = (slotNumber / 99.0);
                     context = string.Format("Importing loop to slot {0:00}", slotNumber);
                     showStatus(context, percentComplete);
 
@@ -477,7 +480,7 @@ namespace JamManClassicLib
                     {
                         docXml = new XmlDocument();
                         docXml.Load(loopInfoFile);
-                        libItem.LoopInfo = JamManLoopInfo.FromXML(docXml.InnerXml);
+                        libItem.LoopInfo = JamManLoopInfo.FromXML(docXml.InnerXml) ?? JamManLoopInfo.CreateDefaultLoopInfo();
                     }
                     else
                     {
@@ -609,9 +612,12 @@ namespace JamManClassicLib
 
                     context = string.Format("Importing LOOP.XML to slot {0:00}", slotNumber);
 
-                    XmlDocument docLoopXml = new XmlDocument();
-                    docLoopXml.Load(fileLoopXml);
-                    libItem.LoopInfo = JamManLoopInfo.FromXML(docLoopXml.InnerXml);
+                    if (System.IO.File.Exists(fileLoopXml))
+                    {
+                        XmlDocument docLoopXml = new XmlDocument();
+                        docLoopXml.Load(fileLoopXml);
+                        libItem.LoopInfo = JamManLoopInfo.FromXML(docLoopXml.InnerXml);
+                    }
 
                     if (libItem.LoopInfo == null)
                     {
@@ -1060,7 +1066,7 @@ namespace JamManClassicLib
                     order += 1;
                     string fullAudioFile = System.IO.Path.Combine(mCurrenLibraryRootPath, loop.Id + ".wav");
                     string loopNameHyper = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">{1}</a>", HttpUtility.HtmlEncode(fullAudioFile), HttpUtility.HtmlEncode(loop.Name));
-                    sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td><textarea style="""">{3}</textarea></td><td>{4:yyyy-MM-dd hh:mm:ss}</td></tr>",
+                    sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td><textarea style="""">{3}</textarea></td><td>{4:yyyy-MM-dd HH:mm:ss}</td></tr>",
                         order, loopNameHyper, HttpUtility.HtmlEncode(loop.Desc), loop.LoopInfo.ToXML(), loop.TimeStamp);
                 }
 
@@ -1137,7 +1143,7 @@ namespace JamManClassicLib
                         detailsHyperLink = string.Format("<a href=\"{0}\" title=\"{1}\" target=\"_blank\">Details</a>", HttpUtility.HtmlEncode(fullXmlFile), HttpUtility.HtmlEncode(item.Name));
                     }
 
-                    sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4:yyyy-MM-dd hh:mm:ss}</td></tr>",
+                    sb.AppendFormat(@"<tr valign=""top""><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4:yyyy-MM-dd HH:mm:ss}</td></tr>",
                                         info.SlotNumber, nameHyperLink, desc, detailsHyperLink, modTime);
                 }
 
@@ -1198,7 +1204,7 @@ namespace JamManClassicLib
                         while ((len = fsSource.Read(buff, 0, buff.Length)) > 0)
                         {
                             totalBytes += len;
-                            double percentRead = (totalBytes * 100.0 / fileSize);
+                            double percentRead = ((double)totalBytes / fileSize);
                             showStatus("Copying file " + sourceFile + " to " + destFile, percentRead);
                             fsDest.Write(buff, 0, len);
                         }
