@@ -3,8 +3,8 @@ MCS = mcs
 LIB = bin/JamManClassicLib.dll
 EXE = bin/JamManClassicLooperManager.exe
 TESTS = bin/JamManClassicTests.dll
-LIB_SRC = $(shell find 001_JamManClassicLib -name '*.cs')
-EXE_SRC = $(shell find 002_JamManClassicLooperManager -name '*.cs')
+LIB_SRC = $(shell find JamManClassicLib -name '*.cs')
+EXE_SRC = $(shell find JamManClassicLooperManager -name '*.cs')
 TEST_SRC = $(wildcard tests/*.cs)
 # tests that open windows need an X display: Xvfb's where there is none
 XRUN = $(if $(DISPLAY),,xvfb-run -a)
