@@ -256,7 +256,7 @@ namespace JamManClassicLib
                     changeDetails += "Loop details were revised (tempo, time sig, etc.).";
                 }
 
-                result = (wavFileDifferent || settingsChanged) ? true : false;
+                result = wavFileDifferent || settingsChanged;
             }
             catch
             {
@@ -760,7 +760,7 @@ namespace JamManClassicLib
         public bool DeleteItem(JMCLibraryItem libItem)
         {
             if (libItem == null) return false;
-            if (mLibraryItems.Remove(libItem) != true) return false;
+            if (!mLibraryItems.Remove(libItem)) return false;
             string libFullPath = GetAudioFileFullPath(libItem.Id, true);
             if (!string.IsNullOrEmpty(libFullPath))
             {

@@ -351,10 +351,10 @@ public class MainWindow: Gtk.Window
 		int width = 0;
 		int height = 0;
 		GetSize(out width, out height);
-		double halfWidth = width / 2;
+		int halfWidth = width / 2;
 		
-		ctrlLibraryTree.WidthRequest = (int)halfWidth - 60;
-		ctrlLoopTree.WidthRequest = (int)halfWidth - 60;
+		ctrlLibraryTree.WidthRequest = halfWidth - 60;
+		ctrlLoopTree.WidthRequest = halfWidth - 60;
 	}
 
     protected virtual void Build () 
@@ -819,7 +819,7 @@ public class MainWindow: Gtk.Window
 				ctrlFileInfoDetailsLabel.Text = "No Selected File";
 				return;
 			}
-			float fileSizeMb = (float)audioHelper.FileSizeKB / (float)1024.0;
+			float fileSizeMb = audioHelper.FileSizeKB / 1024f;
 			string wavFileInfo = string.Format(
 				"{0} bit, {1}Hz {2}, {3:0.00}MB",
 				audioHelper.BitsPerSample,
@@ -1618,7 +1618,7 @@ public class MainWindow: Gtk.Window
 		ResponseType response = (ResponseType)msg.Run ();
 		msg.Destroy();
 		bool doContinue = false;
-		if( (int)response == (int)ResponseType.Yes )
+		if( response == ResponseType.Yes )
 		{
 			doContinue = true;
 		}
