@@ -351,16 +351,16 @@ namespace JamManClassicLib
                     }
 
                     // determine if this slot has been changed on the road/studio if connected
-                    string changeDetails, libWavFullPath, libXmlFullPath;
+                    string changeDetails, currentLoopWavFullPath, currentLoopXmlFullPath;
                     JamManLoopInfo revisedInfo;
                     if (inSync && settings.DetectAndImportModifiedSlots &&
                         WasSlotChangedOnTheRoad(slotNumber, item, connectionInfo,
-                                                out libWavFullPath, out libXmlFullPath, out revisedInfo, out changeDetails))
+                                                out currentLoopWavFullPath, out currentLoopXmlFullPath, out revisedInfo, out changeDetails))
                     {
                         context = string.Format("Revised loop on device - importing into into library {0}", slotNumber);
                         showStatus(context, percentComplete);
                         JMCLibraryItem revisedItem;
-                        if (ImportDeviceCreatedLoop(out revisedItem, connectionInfo, libWavFullPath, libXmlFullPath, showStatus))
+                        if (ImportDeviceCreatedLoop(out revisedItem, connectionInfo, currentLoopWavFullPath, currentLoopXmlFullPath, showStatus))
                         {
                             revisedItem.Name = item.Name + " (Revised " + DateTime.Now.ToShortDateString() + ")";
                             revisedItem.Desc = item.Desc + " *** " + changeDetails;
@@ -471,8 +471,6 @@ namespace JamManClassicLib
                     libItem.TimeStamp = DateTime.Now;
                     libItem.Size = finfo.Length;
 
-                    string dirLib = mCurrenLibraryRootPath;
-
                     context = string.Format("Importing LOOP.XML for slot {0:00}", slotNumber);
                     string loopInfoFile = System.IO.Path.Combine(dir, "LOOP.XML");
                     XmlDocument docXml;
@@ -489,7 +487,7 @@ namespace JamManClassicLib
 
                     context = string.Format("Importing LOOP.WAV to slot {0:00}", slotNumber);
                     string libFile = libItem.Id + ".wav";
-                    string libFileFull = Path.Combine(dirLib, libFile);
+                    string libFileFull = Path.Combine(mCurrenLibraryRootPath, libFile);
                     if (NeedsConverting(loopFile))
                     {
                         WAVFileConvertAndCopyAsync(loopFile, libFileFull, 16, false, showStatus);

@@ -2430,20 +2430,20 @@ public class MainWindow: Gtk.Window
 		mLibraryAudioHelper.DeInit();
 		
 		// write the file to disk on "save"
-		string pleaseDoConfirm;
-		if( ! mLibrary.SaveJamManSyncFile( mJamManConnectionInfo, out pleaseDoConfirm ) )
+		string whyItFailed;
+		if( ! mLibrary.SaveJamManSyncFile( mJamManConnectionInfo, out whyItFailed ) )
 		{
-			MessagePopup("Failed to save JMCSync.xml file to the device. Save process terminated. Details: " + pleaseDoConfirm, "No JamMan Connection", true);
+			MessagePopup("Failed to save JMCSync.xml file to the device. Save process terminated. Details: " + whyItFailed, "No JamMan Connection", true);
 			return;
 		}
 			
 		// just in case the JMCSync didn't get moved off of the device, disable the toolbar during this action
 		EnableToolBars(false);
 		
-		bool wasSaved = mLibrary.SaveAllToJamMan(mJamManConnectionInfo, out pleaseDoConfirm, PercentDoneMessage);
+		bool wasSaved = mLibrary.SaveAllToJamMan(mJamManConnectionInfo, out whyItFailed, PercentDoneMessage);
 		if( ! wasSaved )
 		{
-			MessagePopup("Sorry, the save process failed!  Details: " + pleaseDoConfirm, "Save to JamMan Failed", true);
+			MessagePopup("Sorry, the save process failed!  Details: " + whyItFailed, "Save to JamMan Failed", true);
 		}
 		
 		// restore ability to use toolbars as usual
@@ -2637,8 +2637,8 @@ public class MainWindow: Gtk.Window
 		ShowJamManLoadedState( mJamManConnectionInfo != null );
 		if( mJamManConnectionInfo != null )
 		{
-			string displayIn = string.IsNullOrEmpty(mJamManConnectionInfo.ConnectionName) ? "[Unnamed JamMan]" : mJamManConnectionInfo.ConnectionName;
-			ctrlConnectionInfoLabel.Text = displayIn;
+			string displayName = string.IsNullOrEmpty(mJamManConnectionInfo.ConnectionName) ? "[Unnamed JamMan]" : mJamManConnectionInfo.ConnectionName;
+			ctrlConnectionInfoLabel.Text = displayName;
 			ctrlConnectionInfoLabel.TooltipText = mJamManConnectionInfo.JamManFullPath;
 		}
 		else
