@@ -433,7 +433,7 @@ namespace JamManClassicLib
                 if (loopDirs == null || loopDirs.Length == 0)
                 {
                     // create a sample list for loop one searching.. then loop 02, etc. for 99 slots.
-                    loopDirs = new string[99];
+                    loopDirs = new string[connectionInfo.SlotCount];
                     for (int i = 0; i < loopDirs.Length; i++)
                     {
                         loopDirs[i] = string.Empty;
@@ -447,9 +447,9 @@ namespace JamManClassicLib
                     // a loop folder's name gives its slot (LOOP01 to LOOP99); any other folder holds no loop
                     string dirName = System.IO.Path.GetFileName(dir);
                     if (dir != string.Empty && !(dirName.StartsWith("LOOP", StringComparison.Ordinal) && int.TryParse(dirName.Substring(4), out slotNumber))) continue;
-                    if (slotNumber < 1 || slotNumber > 99) continue;
+                    if (slotNumber < 1 || slotNumber > connectionInfo.SlotCount) continue;
 
-                    percentComplete = (slotNumber / 99.0);
+                    percentComplete = ((double)slotNumber / connectionInfo.SlotCount);
                     context = string.Format("Importing loop to slot {0:00}", slotNumber);
                     showStatus(context, percentComplete);
 
