@@ -117,11 +117,11 @@ namespace JamManClassicLooperManager
 			return label;
 		}
 		
-		private Gtk.ComboBox NewComboBox(string name, Type words)
+		private Gtk.ComboBox NewComboBox(string name, Type enumType)
 		{
 			Gtk.ComboBox combo = Gtk.ComboBox.NewText();
 			combo.Name = name;
-			foreach (string word in Enum.GetNames(words))
+			foreach (string word in Enum.GetNames(enumType))
 			{
 				combo.AppendText(word);
 			}
